@@ -1,0 +1,21 @@
+using prideren = com.prideren;
+using OMCB = com.prideren.omne.callbacks;
+using OM = com.prideren.omne.om;
+
+namespace com.prideren.omne.omnechannel
+{
+
+
+	/// <summary>
+	/// This interface is used to notify listener that a channel has
+	/// been quiet.
+	/// </summary>
+	public interface HeartbeatListener {
+
+		/// <summary>
+		/// lLastMsgRcvd is passed with the channel and the listener's context object.
+		/// </summary>
+		void quietChannel (long lLastMsgRcvd, OmneChannel oChannel, object oContext);
+
+	}
+}

@@ -1,0 +1,41 @@
+using System;
+using prideren = com.prideren;
+using OMCB = com.prideren.omne.callbacks;
+using OM = com.prideren.omne.om;
+
+namespace com.prideren.omne.omnechannel
+{
+	/// <summary>
+	/// Resumes input on the specified channel.
+	/// </summary>
+	public class resume_channel_input: OmneChannelPage 
+	{
+		public resume_channel_input ()
+		{
+			OMsetHelp("MNM_OMNECHANNEL_NAME 1 data\n");
+		}
+
+		public override void OMrunPage (OM.OMNEVerse oVerse, string sDeviceName, OM.OMNM oReadNM,
+		    OM.OMMessage oWriteMsg, string sLang)
+		{
+			object oChObj;
+			OmneChannel oChannel;
+			
+			string sChannel = OM.OMPage.getParam (oReadNM, OM.OMMetaDef.MNM_OMNECHANNEL_NAME);
+			
+			// A missing channel raises error 7 and a non-channel object raises error 6.
+			oChObj = oVerse.OMfetchObject (sChannel + ":OmneChannel");
+			if (oChObj == null)
+				throw OM.OMErrors.OMcreate (7, this, "resume_channel_input");
+			try {
+				oChannel = (OmneChannel)oChObj;
+			}
+			
+			catch (InvalidCastException e) {
+				throw OM.OMErrors.OMcreate (6, this, "resume_channel_input");
+			}
+			
+			oChannel.resumeInput ();
+		}
+	}
+}
