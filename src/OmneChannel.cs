@@ -91,6 +91,530 @@ namespace com.prideren.omne.omnechannel
 
     }; /* UserEventObserver */
 
+    /*==============================================================================*/
+    /*                          <<< P U B L I C   C L A S S >>>                     */
+    /*==============================================================================*/
+
+    /// <summary>
+    /// One logical connection to a peer, carried over one or more transport devices of the
+    /// runtime. The channel is registered in the runtime as "&lt;name&gt;:OmneChannel", where
+    /// the admin commands find it.
+    /// </summary>
+    public class OmneChannel
+    {
+        /* ---------------------------------------------------------------------- */
+
+        public const string CHANNEL_TYPE_TP_CL = "tp_close";
+        public const string CHANNEL_OP_WRITE   = "write";
+
+        private const long METRICS_INTERVAL = 60000;   /* 60 seconds */
+
+        /* ---------------------------------------------------------------------- */
+
+        protected internal OMNEVerse           PRO_oVerse;
+        protected internal string              PRO_sChannel;
+        protected internal OMNMCallback        PRO_oNmCB;
+        protected internal OMOpenCloseCallback PRO_oStrtClsCB;
+        protected internal HeartbeatListener   PRO_oHeartBeatListener;
+        protected internal System.Object       PRO_oContext;
+
+        protected internal IList               PRO_oDevices        = new ArrayList();
+        protected internal int                 PRO_iStatus;
+        protected internal bool                PRO_bBroadcast;
+        protected internal bool                PRO_bThrottling;
+        protected internal long                PRO_lThrottle;
+        protected internal OMBuffer            PRO_oThrottleBuffer = new OMBuffer();
+        protected internal string              PRO_sInputClone;
+        protected internal string              PRO_sOutputClone;
+        protected internal string              PRO_sEncKey;
+        protected internal long                PRO_lRecoverFreq;
+        protected internal long                PRO_lInitRecoverFreq;
+        protected internal bool                PRO_bSuspended;
+        protected internal bool                PRO_bMore;
+
+        protected internal long                PRO_lHeartBeatInterval;
+        protected internal string              PRO_sHeartBeatRq;
+        protected internal DateTime            PRO_oLastMsgRcpt    = DateTime.Now;
+
+        protected internal IDictionary         PRO_oTimerMap       = Hashtable.Synchronized(new Hashtable());
+        protected internal IDictionary         PRO_oEventMap       = Hashtable.Synchronized(new Hashtable());
+
+        protected internal IList               PRO_oOpenMsgs       = new ArrayList();
+        protected internal IList               PRO_oCloseMsgs      = new ArrayList();
+        protected internal OMBuffer            PRO_oCloseBuffer    = new OMBuffer();
+        protected internal OmneChannelMeters   PRO_oCloseMeters    = new OmneChannelMeters();
+        protected internal OmneChannelMeters   PRO_oMeters         = new OmneChannelMeters();
+        protected internal long                PRO_lTpCloseCount;
+
+        // Read by the stream callback's flow control; nothing in this package queues input.
+        protected internal bool                PRO_bQueued;
+        protected internal int                 PRO_iFlowControl;
+        protected internal System.Object       PRO_oMsgStoreLock;
+        protected internal OMQueueMeters       PRO_oQueueMeters;
+
+        private readonly System.Object         PRI_oLock = new System.Object();
+
+        /* ---------------------------------------------------------------------- */
+
+        public OmneChannel(OMNEVerse oVerse, string sChannel, OMNMCallback oNmCB,
+                           OMOpenCloseCallback oStrtClsCB, HeartbeatListener oHeartBeatListener,
+                           System.Object oContext)
+        {
+            this.PRO_oVerse             = oVerse;
+            this.PRO_sChannel           = sChannel;
+            this.PRO_oNmCB              = oNmCB;
+            this.PRO_oStrtClsCB         = oStrtClsCB;
+            this.PRO_oHeartBeatListener = oHeartBeatListener;
+            this.PRO_oContext           = oContext;
+            oVerse.OMregisterObject(sChannel + ":OmneChannel", this);
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        /// <summary>A device added to an open channel is opened at once.</summary>
+        public void addDevice(string sDevice)
+        {
+            PRO_oDevices.Add(sDevice);
+            if (PRO_iStatus == 1)
+                openDevice(sDevice);
+        }
+
+        public void openChannel()
+        {
+            foreach (string sDevice in PRO_oDevices)
+                openDevice(sDevice);
+            PRO_iStatus = 1;
+            PRO_oVerse.OMsetTimer(PRO_sChannel + ":metrics", METRICS_INTERVAL,
+                                  new omnechannel_metrics_timer_callback(), this);
+        }
+
+        public int getStatus()
+        {
+            return PRO_iStatus;
+        }
+
+        // The device gets the channel's callbacks and settings, then the open messages as one buffer.
+        private void openDevice(string sDevice)
+        {
+            PRO_oVerse.OMopenDevice(sDevice, new omnechannel_stream_callback(),
+                                    new omnechannel_start_close_callback(), this);
+            handSettings(sDevice);
+            if (PRO_bSuspended)
+                PRO_oVerse.OMdisableInput(sDevice);
+            if (PRO_oOpenMsgs.Count > 0)
+            {
+                OMBuffer oBuffer = new OMBuffer();
+                foreach (OMMessage oMsg in PRO_oOpenMsgs)
+                    oBuffer.OMappend(oMsg);
+                OMMessage oOpenMsg = new OMMessage(oBuffer);
+                PRO_oVerse.OMsendMessage(sDevice, oOpenMsg);
+                countWrite(oOpenMsg);
+            }
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        /// <summary>
+        /// Writes to the first device that takes the message, or to every open device while
+        /// broadcast is on. While throttling is on, messages are held in one buffer that is
+        /// written once it holds at least the limit in bytes.
+        /// </summary>
+        public void sendMsg(OMNM oNM)
+        {
+            OMMessage oMsg = oNM.OMwriteMsg();
+
+            if (!PRO_bThrottling)
+                write(oMsg);
+            else
+            {
+                PRO_oThrottleBuffer.OMappend(oMsg);
+                if (PRO_oThrottleBuffer.OMgetCurLen() >= PRO_lThrottle)
+                    writeHeld();
+            }
+        }
+
+        private void writeHeld()
+        {
+            OMMessage oMsg = new OMMessage(PRO_oThrottleBuffer);
+            PRO_oThrottleBuffer.OMreset();
+            write(oMsg);
+        }
+
+        private void write(OMMessage oMsg)
+        {
+            bool bWritten = false;
+
+            foreach (string sDevice in PRO_oDevices)
+            {
+                try
+                {
+                    PRO_oVerse.OMsendMessage(sDevice, oMsg);
+                    bWritten = true;
+                }
+                catch (OMException)
+                {
+                    continue;
+                }
+                if (!PRO_bBroadcast)
+                    break;
+            }
+            if (!bWritten)
+                throw OMErrors.OMcreate(7, this, "sendMsg");
+
+            // A failure to write the copy to the output clone does not fail the send.
+            if (PRO_sOutputClone != null)
+            {
+                try
+                {
+                    PRO_oVerse.OMsendMessage(PRO_sOutputClone, oMsg);
+                }
+                catch (OMException)
+                {
+                }
+            }
+            countWrite(oMsg);
+        }
+
+        // One logical write of the buffer, measured into the channel meters.
+        private void countWrite(OMMessage oMsg)
+        {
+            measure(oMsg, PRO_oMeters);
+            PRO_oMeters.OMincLogicalWrites();
+            if (oMsg.OMgetMsgLen() > PRO_oMeters.OMgetLargestLogicalSent())
+                PRO_oMeters.OMsetLargestLogicalSent(oMsg.OMgetMsgLen());
+        }
+
+        /// <summary>
+        /// Counts the bytes of a buffer to be sent and, per message in it, the sent-side counts,
+        /// classified as the stream callback classifies what it reads. No logical write.
+        /// </summary>
+        public void measure(OMMessage oMsg, OmneChannelMeters oMeters)
+        {
+            OMNM oNM = new OMNM();
+            long lMsgLen;
+
+            oMeters.OMincBytesSent(oMsg.OMgetMsgLen());
+            oNM.OMsetMsg(oMsg);
+            for (bool bMore = oNM.OMfirst(); bMore; bMore = oNM.OMnext())
+            {
+                oMeters.incMsgsSent();
+                if (oNM.OMgetFieldCount(32767) > 0)
+                    oMeters.incRpsSent();
+                else if (oNM.OMgetFieldCount(0) > 0)
+                {
+                    if (oNM.OMgetDataItem(0, 0) != null)
+                        oMeters.incRqsSent();
+                    else
+                        oMeters.incImplicitRqsSent();
+                }
+                else
+                {
+                    oMeters.incElseSent();
+                    if (oNM.OMgetNumberOfFields() == 0)
+                        oMeters.incEmptySent();
+                }
+
+                lMsgLen = oNM.OMgetCurMsgLen();
+                if (lMsgLen > oMeters.getLargestMsgSent())
+                    oMeters.setLargestMsgSent(lMsgLen);
+            }
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        public void addOpenMsg(OMNM oNM)
+        {
+            PRO_oOpenMsgs.Add(oNM.OMwriteMsg());
+        }
+
+        /// <summary>Close messages are also kept as one buffer, measured for when it is sent.</summary>
+        public void addCloseMsg(OMNM oNM)
+        {
+            OMMessage oMsg = oNM.OMwriteMsg();
+            PRO_oCloseMsgs.Add(oMsg);
+            PRO_oCloseBuffer.OMappend(oMsg);
+            measure(oMsg, PRO_oCloseMeters);
+        }
+
+        public IList getOpenMsgList()
+        {
+            return PRO_oOpenMsgs;
+        }
+
+        public IList getCloseMsgList()
+        {
+            return PRO_oCloseMsgs;
+        }
+
+        public void clearOpenMsgs()
+        {
+            PRO_oOpenMsgs.Clear();
+        }
+
+        public void clearCloseMsgs()
+        {
+            PRO_oCloseMsgs.Clear();
+            PRO_oCloseBuffer.OMreset();
+            PRO_oCloseMeters = new OmneChannelMeters();
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        public void enableBroadcast()
+        {
+            PRO_bBroadcast = true;
+        }
+
+        public void disableBroadcast()
+        {
+            PRO_bBroadcast = false;
+        }
+
+        public void enableThrottling(long lThrottle)
+        {
+            PRO_lThrottle   = lThrottle;
+            PRO_bThrottling = true;
+        }
+
+        /// <summary>What throttling holds is written at once.</summary>
+        public void disableThrottling()
+        {
+            PRO_bThrottling = false;
+            if (PRO_oThrottleBuffer.OMgetCurLen() > 0)
+                writeHeld();
+        }
+
+        public void setInputClone(string sDevice)
+        {
+            PRO_sInputClone = sDevice;
+        }
+
+        public void unsetInputClone()
+        {
+            PRO_sInputClone = null;
+        }
+
+        public void setOutputClone(string sDevice)
+        {
+            PRO_sOutputClone = sDevice;
+        }
+
+        public void setEnc(string sKey)
+        {
+            PRO_sEncKey = sKey;
+            handSettings();
+        }
+
+        public void unsetEnc()
+        {
+            setEnc(null);
+        }
+
+        public void setRecoverFreq(long lMillis)
+        {
+            PRO_lRecoverFreq = lMillis;
+            handSettings();
+        }
+
+        public void setInitRecoverFreq(long lMillis)
+        {
+            PRO_lInitRecoverFreq = lMillis;
+            handSettings();
+        }
+
+        // The devices of an open channel get the settings now, the others when they are opened.
+        private void handSettings()
+        {
+            if (PRO_iStatus == 1)
+                foreach (string sDevice in PRO_oDevices)
+                    handSettings(sDevice);
+        }
+
+        private void handSettings(string sDevice)
+        {
+            PRO_oVerse.OMsetEncryption(sDevice, PRO_sEncKey);
+            PRO_oVerse.OMsetRecoverFreq(sDevice, PRO_lInitRecoverFreq, PRO_lRecoverFreq);
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        public void suspendInput()
+        {
+            PRO_bSuspended = true;
+            foreach (string sDevice in PRO_oDevices)
+                PRO_oVerse.OMdisableInput(sDevice);
+        }
+
+        public void resumeInput()
+        {
+            PRO_bSuspended = false;
+            enableInput();
+        }
+
+        public void enableInput()
+        {
+            foreach (string sDevice in PRO_oDevices)
+                PRO_oVerse.OMenableInput(sDevice);
+        }
+
+        public long getPendingInput()
+        {
+            long lBytes = 0;
+            foreach (string sDevice in PRO_oDevices)
+                lBytes += PRO_oVerse.OMgetPendingInput(sDevice);
+            return lBytes;
+        }
+
+        public long getPendingOutput()
+        {
+            long lBytes = 0;
+            foreach (string sDevice in PRO_oDevices)
+                lBytes += PRO_oVerse.OMgetPendingOutput(sDevice);
+            return lBytes;
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        /// <summary>The heartbeat timer runs every half interval, at least every millisecond.</summary>
+        public void enableHeartbeat(long lMillis)
+        {
+            PRO_lHeartBeatInterval = lMillis;
+            PRO_oVerse.OMsetTimer(PRO_sChannel + ":heartbeat", Math.Max(1, lMillis / 2),
+                                  new omnechannel_heartbeat_timer_callback(), this);
+        }
+
+        public void disableHeartbeat()
+        {
+            PRO_lHeartBeatInterval = 0;
+            PRO_oVerse.OMcancelTimer(PRO_sChannel + ":heartbeat");
+        }
+
+        public void setHeartbeatRq(string sRequest)
+        {
+            PRO_sHeartBeatRq = sRequest;
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        public void setTimer(string sName, long lMillis, OMTimerCallback oCallback, System.Object oContext)
+        {
+            PRO_oTimerMap[sName] = new TimerPair(oCallback, oContext);
+            PRO_oVerse.OMsetTimer(sName, lMillis, new omnechannel_user_timer_callback(), this);
+        }
+
+        /// <summary>
+        /// The runtime timer runs on until it next expires; the user timer callback then finds
+        /// no entry and extinguishes it.
+        /// </summary>
+        public void removeTimer(string sName)
+        {
+            PRO_oTimerMap.Remove(sName);
+        }
+
+        public void extinguishTimer(string sName)
+        {
+            PRO_oVerse.OMcancelTimer(sName);
+        }
+
+        public void addUserEvent(string sEvent, OMTimerCallback oCallback, System.Object oContext)
+        {
+            UserEvent oEvent = new UserEvent(sEvent, oCallback, oContext, PRO_oEventMap);
+            oEvent.addObserver(new UserEventObserver());
+            PRO_oEventMap[sEvent] = oEvent;
+        }
+
+        /// <summary>Fires the user event named "&lt;device&gt;:&lt;type&gt;:&lt;op&gt;", if one is added.</summary>
+        public void notifyCaller(string sDevice, string sType, string sOp)
+        {
+            UserEvent oEvent = (UserEvent)PRO_oEventMap[sDevice + ":" + sType + ":" + sOp];
+            if (oEvent != null)
+                oEvent.notifyObservers(null);
+        }
+
+        /* ---------------------------------------------------------------------- */
+
+        /// <summary>Re-entrant. Without waiting, false when another thread holds the lock.</summary>
+        public bool getLock(bool bWait)
+        {
+            if (!bWait)
+                return Monitor.TryEnter(PRI_oLock);
+            Monitor.Enter(PRI_oLock);
+            return true;
+        }
+
+        public void putLock()
+        {
+            Monitor.Exit(PRI_oLock);
+        }
+
+        public void resetMeters()
+        {
+            PRO_oMeters.reset();
+        }
+
+        public OmneChannelMeters getMeters()
+        {
+            return PRO_oMeters;
+        }
+
+        /// <summary>State, settings and meters, one per line.</summary>
+        public void dump(StringBuilder oBuffer)
+        {
+            OmneChannelMeters oMeters = PRO_oMeters;
+
+            dumpLine(oBuffer, "Channel", PRO_sChannel);
+            dumpLine(oBuffer, "Status", PRO_iStatus);
+            dumpLine(oBuffer, "Devices", string.Join(" ", new ArrayList(PRO_oDevices).ToArray()));
+            dumpLine(oBuffer, "Broadcast", PRO_bBroadcast ? "on" : "off");
+            dumpLine(oBuffer, "Throttling", PRO_bThrottling ? "on, limit " + PRO_lThrottle + " bytes" : "off");
+            dumpLine(oBuffer, "Held for throttling (bytes)", PRO_oThrottleBuffer.OMgetCurLen());
+            dumpLine(oBuffer, "Input clone", PRO_sInputClone ?? "none");
+            dumpLine(oBuffer, "Output clone", PRO_sOutputClone ?? "none");
+            dumpLine(oBuffer, "Encryption", PRO_sEncKey != null ? "on" : "off");
+            dumpLine(oBuffer, "Recover frequency (ms)", PRO_lRecoverFreq);
+            dumpLine(oBuffer, "Initial recover freq. (ms)", PRO_lInitRecoverFreq);
+            dumpLine(oBuffer, "Input", PRO_bSuspended ? "suspended" : "resumed");
+            dumpLine(oBuffer, "Pending input (bytes)", getPendingInput());
+            dumpLine(oBuffer, "Pending output (bytes)", getPendingOutput());
+            dumpLine(oBuffer, "Heartbeat interval (ms)", PRO_lHeartBeatInterval);
+            dumpLine(oBuffer, "Heartbeat request", PRO_sHeartBeatRq);
+            dumpLine(oBuffer, "Last message received", PRO_oLastMsgRcpt.ToString("yyyy-MM-dd HH:mm:ss"));
+            dumpLine(oBuffer, "Open messages", PRO_oOpenMsgs.Count);
+            dumpLine(oBuffer, "Close messages", PRO_oCloseMsgs.Count);
+            dumpLine(oBuffer, "User timers", PRO_oTimerMap.Count);
+            dumpLine(oBuffer, "User events", PRO_oEventMap.Count);
+            dumpLine(oBuffer, "Transport closes", PRO_lTpCloseCount);
+            dumpLine(oBuffer, "Meters reset", oMeters.OMgetResetTime().ToString("yyyy-MM-dd HH:mm:ss")
+                                              + " (" + oMeters.OMgetResetCount() + " resets)");
+            dumpLine(oBuffer, "Buffers read", oMeters.OMgetLogicalReads());
+            dumpLine(oBuffer, "Bytes read", oMeters.OMgetBytesRecv());
+            dumpLine(oBuffer, "Largest buffer read", oMeters.OMgetLargestLogicalRcvd());
+            dumpLine(oBuffer, "Messages read", oMeters.getMsgsRcvd());
+            dumpLine(oBuffer, "Requests read", oMeters.getRqsRcvd());
+            dumpLine(oBuffer, "Implicit requests read", oMeters.getImplicitRqsRcvd());
+            dumpLine(oBuffer, "Responses read", oMeters.getRpsRcvd());
+            dumpLine(oBuffer, "Data messages read", oMeters.getElseRcvd());
+            dumpLine(oBuffer, "Empty messages read", oMeters.getEmptyRcvd());
+            dumpLine(oBuffer, "Largest message read", oMeters.getLargestMsgRcvd());
+            dumpLine(oBuffer, "Buffers written", oMeters.OMgetLogicalWrites());
+            dumpLine(oBuffer, "Bytes written", oMeters.OMgetBytesSent());
+            dumpLine(oBuffer, "Largest buffer written", oMeters.OMgetLargestLogicalSent());
+            dumpLine(oBuffer, "Messages written", oMeters.getMsgsSent());
+            dumpLine(oBuffer, "Requests written", oMeters.getRqsSent());
+            dumpLine(oBuffer, "Implicit requests written", oMeters.getImplicitRqsSent());
+            dumpLine(oBuffer, "Responses written", oMeters.getRpsSent());
+            dumpLine(oBuffer, "Data messages written", oMeters.getElseSent());
+            dumpLine(oBuffer, "Empty messages written", oMeters.getEmptySent());
+            dumpLine(oBuffer, "Largest message written", oMeters.getLargestMsgSent());
+        }
+
+        private static void dumpLine(StringBuilder oBuffer, string sLabel, System.Object oValue)
+        {
+            oBuffer.Append(sLabel.PadLeft(29) + " : " + oValue + "\n");
+        }
+
+    }; /* OmneChannel */
+
     public class enable_channel_broadcast : OmneChannelPage
     {
         public enable_channel_broadcast()
