@@ -33,7 +33,7 @@ namespace com.prideren.omne.om
     {
         public static OMException OMcreate(int iCode, object oSource, string sWhere)
         {
-            return new OMException(iCode, "error " + iCode + " in " + sWhere + " (" + oSource.GetType().Name + ")");
+            return new OMException(iCode, sWhere + " (" + oSource.GetType().Name + ")");
         }
     }
 
