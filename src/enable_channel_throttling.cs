@@ -39,11 +39,14 @@ namespace com.prideren.omne.omnechannel
 			
 			long lThrottle;
 			try {
-				// A non-numeric limit also raises error 6. Convert.ToInt64 gives 0 for null, and
-				// an out-of-range value raises OverflowException, which is not caught here.
+				// A non-numeric or out-of-range limit also raises error 6. Convert.ToInt64 gives 0
+				// for null.
 				lThrottle = Convert.ToInt64 (sThrottle);
 			}
 			catch (FormatException e) {
+				throw OM.OMErrors.OMcreate (6, this, "enable_channel_throttling");
+			}
+			catch (OverflowException e) {
 				throw OM.OMErrors.OMcreate (6, this, "enable_channel_throttling");
 			}
 			
