@@ -116,12 +116,14 @@ namespace com.prideren.omne.om
 
         public long OMgetPendingInput(string sDevice)
         {
-            return PRI_length(PRI_device(sDevice), PRI_device(sDevice).oHeld);
+            Device oDevice = PRI_device(sDevice);
+            return PRI_length(oDevice, oDevice.oHeld);
         }
 
         public long OMgetPendingOutput(string sDevice)
         {
-            return PRI_length(PRI_device(sDevice), PRI_device(sDevice).oQueued);
+            Device oDevice = PRI_device(sDevice);
+            return PRI_length(oDevice, oDevice.oQueued);
         }
 
         /// <summary>The host's part: calls the start-close callback while the device is still open, then closes it.</summary>
