@@ -1556,8 +1556,9 @@ PRO_lMsgsRcvd = 0;
                     oChannel.sendMsg(oNM);
             }
             }
-            catch (Exception )
+            catch (Exception E)
             {
+                OMMisc.OMlog(this + "(" + sDeviceName + ") Exception : " + E);
             }
             finally
             {

@@ -26,14 +26,14 @@ namespace com.prideren.omne.omnechannel
 		
 		{
 			OmneChannel oChannel = (OmneChannel) oContext;
-			// The timer entry is read before the lock is taken, so a timer removed in between
-			// still has its user callback run.
-			TimerPair oPair = (TimerPair) oChannel.PRO_oTimerMap[sDeviceName];
 			if (! oChannel.getLock (false)) {
 				// expiration is canceled quietely
 				return;
 			}
 			try {
+				// The timer entry is read under the lock, so a timer removed before it was taken
+				// is extinguished rather than run.
+				TimerPair oPair = (TimerPair) oChannel.PRO_oTimerMap[sDeviceName];
 				// A timer that fired but is no longer in the map is extinguished, so it does not
 				// fire again.
 				if (oPair == null) {

@@ -53,7 +53,7 @@ public class CallbackTests
     }
 
     [Fact]
-    public void heartbeat_sends_the_request_after_half_an_interval_less_transit_and_tells_the_listener_after_a_full_one()
+    public void heartbeat_sends_the_request_after_half_an_interval_less_transit_tells_the_listener_after_a_full_one_and_logs_a_failed_send()
     {
         Rig oRig = new Rig("devA");
         omnechannel_heartbeat_timer_callback oTick = new omnechannel_heartbeat_timer_callback();
@@ -73,6 +73,20 @@ public class CallbackTests
         oRig.oVerse.OMcancelTimer("ch:heartbeat");
         oTick.OMcall("ch:heartbeat", oRig.oChannel);
         Assert.Equal(new[] { "quiet True ctx" }, oRig.oSeen);
+
+        oRig.oVerse.OMcloseDevice("devA");
+        StringWriter oLog = new StringWriter();
+        TextWriter oStdErr = Console.Error;
+        Console.SetError(oLog);
+        try
+        {
+            oTick.OMcall("ch:heartbeat", oRig.oChannel);
+        }
+        finally
+        {
+            Console.SetError(oStdErr);
+        }
+        Assert.Contains("(ch:heartbeat) Exception : ", oLog.ToString());
     }
 
     [Fact]
