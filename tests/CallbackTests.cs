@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using com.prideren.omne.om;
@@ -75,18 +74,7 @@ public class CallbackTests
         Assert.Equal(new[] { "quiet True ctx" }, oRig.oSeen);
 
         oRig.oVerse.OMcloseDevice("devA");
-        StringWriter oLog = new StringWriter();
-        TextWriter oStdErr = Console.Error;
-        Console.SetError(oLog);
-        try
-        {
-            oTick.OMcall("ch:heartbeat", oRig.oChannel);
-        }
-        finally
-        {
-            Console.SetError(oStdErr);
-        }
-        Assert.Contains("(ch:heartbeat) Exception : ", oLog.ToString());
+        Assert.Contains("(ch:heartbeat) Exception : ", Rig.Log(() => oTick.OMcall("ch:heartbeat", oRig.oChannel)));
     }
 
     [Fact]
@@ -109,22 +97,15 @@ public class CallbackTests
     {
         Rig oRig = new Rig("devA");
         omnechannel_metrics_timer_callback oTick = new omnechannel_metrics_timer_callback();
-        StringWriter oLog = new StringWriter();
-        TextWriter oStdErr = Console.Error;
-        Console.SetError(oLog);
-        try
+        string sLog = Rig.Log(() =>
         {
             oRig.Receive("devA", "5=x");
             oTick.OMcall("ch:metrics", oRig.oChannel);
             oRig.Receive("devA", "5=x | 5=y");
             oTick.OMcall("ch:metrics", oRig.oChannel);
-        }
-        finally
-        {
-            Console.SetError(oStdErr);
-        }
+        });
 
-        string[] aCounts = oLog.ToString().Split('\n').Where(sLine => sLine.Contains(" 60100=")).ToArray();
+        string[] aCounts = sLog.Split('\n').Where(sLine => sLine.Contains(" 60100=")).ToArray();
         Assert.Equal(2, aCounts.Length);
         Assert.Contains(" 23000=ch ", aCounts[0]);
         Assert.Contains(" 60100=1 ", aCounts[0]);

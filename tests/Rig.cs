@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -75,10 +76,24 @@ class Rig : OMNMCallback, OMOpenCloseCallback, HeartbeatListener, OMTimerCallbac
 
     public static OMMessage Buffer(string sBuffer)
     {
-        OMMessage oBuffer = new OMMessage();
-        foreach (string sPart in sBuffer.Split('|'))
-            oBuffer.OMappendMsg(Msg(sPart).OMwriteMsg());
-        return oBuffer;
+        return ChannelHost.Program.buffer(sBuffer);
+    }
+
+    /// <summary>What the action logs to standard error.</summary>
+    public static string Log(Action oAction)
+    {
+        StringWriter oLog = new StringWriter();
+        TextWriter oStdErr = Console.Error;
+        Console.SetError(oLog);
+        try
+        {
+            oAction();
+        }
+        finally
+        {
+            Console.SetError(oStdErr);
+        }
+        return oLog.ToString();
     }
 
     public static string Text(OMMessage oMsg)

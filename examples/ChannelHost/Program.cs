@@ -56,10 +56,7 @@ namespace ChannelHost
             switch (aWords[0])
             {
                 case "recv":
-                    OMMessage oBuffer = new OMMessage();
-                    foreach (string sPart in string.Join(" ", aWords, 2, aWords.Length - 2).Split('|'))
-                        oBuffer.OMappendMsg(message(sPart.Split(' ', StringSplitOptions.RemoveEmptyEntries)).OMwriteMsg());
-                    oVerse.OMreceive(aWords[1], oBuffer);
+                    oVerse.OMreceive(aWords[1], buffer(string.Join(" ", aWords, 2, aWords.Length - 2)));
                     return;
                 case "send":
                     oChannel.sendMsg(message(aWords[1..]));
@@ -105,6 +102,15 @@ namespace ChannelHost
             for (int i = 0; i * 3 < aHelp.Length && i + 1 < aWords.Length; i++)
                 oNM.OMaddData((int)typeof(OMMetaDef).GetField(aHelp[i * 3]).GetValue(null), aWords[i + 1]);
             return oNM;
+        }
+
+        /// <summary>A buffer of the messages apart by "|".</summary>
+        public static OMMessage buffer(string sBuffer)
+        {
+            OMMessage oBuffer = new OMMessage();
+            foreach (string sPart in sBuffer.Split('|'))
+                oBuffer.OMappendMsg(message(sPart.Split(' ', StringSplitOptions.RemoveEmptyEntries)).OMwriteMsg());
+            return oBuffer;
         }
 
         /// <summary>A message from "field=value" words; a field given without "=value" gets a null item.</summary>
