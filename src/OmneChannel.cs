@@ -300,9 +300,9 @@ namespace com.prideren.omne.omnechannel
                 oMeters.incMsgsSent();
                 if (oNM.OMgetFieldCount(32767) > 0)
                     oMeters.incRpsSent();
-                else if (oNM.OMgetFieldCount(0) > 0)
+                else if (oNM.OMgetFieldCount(OMMetaDef.MNM_REQUEST) > 0)
                 {
-                    if (oNM.OMgetDataItem(0, 0) != null)
+                    if (oNM.OMgetDataItem(OMMetaDef.MNM_REQUEST, 0) != null)
                         oMeters.incRqsSent();
                     else
                         oMeters.incImplicitRqsSent();
@@ -629,8 +629,8 @@ namespace com.prideren.omne.omnechannel
             OmneChannel                 oOmneChannel;
             System.String               rType;
             System.String               sChannel;
-            // Parameter 23000 carries the channel name in every command in this file.
-            sChannel      = OMPage.getParam( oReadNM, 23000);              
+            // MNM_OMNECHANNEL_NAME carries the channel name in every command in this file.
+            sChannel      = OMPage.getParam( oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);              
 
             // Channels are registered under the key "<name>:OmneChannel". Code 7 is raised when
             // nothing is registered under that key. Code 6 is raised when the registered object is
@@ -977,9 +977,9 @@ PRO_lMsgsRcvd = 0;
             System.String               sChannel;
             System.String               sTime;
 
-            sChannel      = OMPage.getParam( oReadNM, 23000);              
-            // Parameter 10012 carries the recovery frequency, in seconds.
-            sTime         = OMPage.getParam( oReadNM, 10012);              
+            sChannel      = OMPage.getParam( oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);              
+            // MNM_TM_EXEC_FREQUENCY carries the recovery frequency, in seconds.
+            sTime         = OMPage.getParam( oReadNM, OMMetaDef.MNM_TM_EXEC_FREQUENCY);              
 
             rType    = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType); if(oChannel == null) { 
@@ -1038,7 +1038,7 @@ PRO_lMsgsRcvd = 0;
                 int                      maxFields     = 12;  
                 System.String            resLong;
 
-                sChannel      = OMPage.getParam( oReadNM, 23000);              
+                sChannel      = OMPage.getParam( oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);              
 
                 rType = sChannel + ":OmneChannel";
                 oChannel = oVerse.OMfetchObject(rType);
@@ -1217,9 +1217,9 @@ PRO_lMsgsRcvd = 0;
             System.String               sChannel;
             System.String               sName;
 
-            sChannel = OMPage.getParam(oReadNM, 23000);            
-            // Parameter 10000 carries the device name of the transport to add.
-            sName    = OMPage.getParam(oReadNM, 10000);              
+            sChannel = OMPage.getParam(oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);            
+            // MNM_DEVICE_NAME carries the device name of the transport to add.
+            sName    = OMPage.getParam(oReadNM, OMMetaDef.MNM_DEVICE_NAME);              
 
             rType    = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType);
@@ -1259,7 +1259,7 @@ PRO_lMsgsRcvd = 0;
             System.String               rType;
             System.String               sChannel;
 
-            sChannel      = OMPage.getParam( oReadNM, 23000);              
+            sChannel      = OMPage.getParam( oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);              
 
             rType = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType);
@@ -1302,8 +1302,8 @@ PRO_lMsgsRcvd = 0;
             System.String               sChannel;
             System.String               sRequest;
 
-            sChannel = OMPage.getParam(oReadNM,23000);            
-            sRequest =     OMPage.getParam(oReadNM,0,1);            
+            sChannel = OMPage.getParam(oReadNM,OMMetaDef.MNM_OMNECHANNEL_NAME);            
+            sRequest =     OMPage.getParam(oReadNM,OMMetaDef.MNM_REQUEST,1);            
 
             rType = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType);
@@ -1407,9 +1407,9 @@ PRO_lMsgsRcvd = 0;
                 if (PRI_oNM.OMgetFieldCount(32767) > 0)
                     oChannel.PRO_oMeters.incRpsRcvd();
 
-                else if (PRI_oNM.OMgetFieldCount(0) > 0)
+                else if (PRI_oNM.OMgetFieldCount(OMMetaDef.MNM_REQUEST) > 0)
                 {
-                    if (PRI_oNM.OMgetDataItem(0, 0) != null)
+                    if (PRI_oNM.OMgetDataItem(OMMetaDef.MNM_REQUEST, 0) != null)
                         oChannel.PRO_oMeters.incRqsRcvd();
 
                     else
@@ -1551,7 +1551,7 @@ PRO_lMsgsRcvd = 0;
                 if (lTime >= lTimeToWait - APPROX_TRANSIT_TIME)
                 {
                     oNM = new OMNM();
-                    oNM.OMaddData(0, oChannel.PRO_sHeartBeatRq);
+                    oNM.OMaddData(OMMetaDef.MNM_REQUEST, oChannel.PRO_sHeartBeatRq);
 
                     oChannel.sendMsg(oNM);
             }
@@ -1587,7 +1587,7 @@ PRO_lMsgsRcvd = 0;
             System.String               rType;
            System.String                sChannel;
 
-            sChannel = OMPage.getParam(oReadNM,23000);            
+            sChannel = OMPage.getParam(oReadNM,OMMetaDef.MNM_OMNECHANNEL_NAME);            
 
             rType = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType);
@@ -1627,7 +1627,7 @@ PRO_lMsgsRcvd = 0;
             System.String               rType;
             System.String               sChannel;
 
-            sChannel = OMPage.getParam(oReadNM,23000);            
+            sChannel = OMPage.getParam(oReadNM,OMMetaDef.MNM_OMNECHANNEL_NAME);            
 
             rType = sChannel + ":OmneChannel";
             oChannel = oVerse.OMfetchObject(rType);
