@@ -1032,7 +1032,6 @@ PRO_lMsgsRcvd = 0;
                 OmneChannel              oOmneChannel;
                 System.String            rType;
                 System.String            sChannel;
-                double                   res;
                 string                   resStr;
                 // Every rate is right-adjusted to 12 characters so the columns line up.
                 int                      maxFields     = 12;  
@@ -1084,54 +1083,46 @@ PRO_lMsgsRcvd = 0;
         /******************   Read rate counters          ******/
         /******************************************************/
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.OMgetLogicalReads()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.OMgetLogicalReads()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("             Buffers read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getMsgsRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getMsgsRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("            Messages read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.OMgetBytesRecv()/elapsedSeconds;
-        res    = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.OMgetBytesRecv()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("               Bytes read/sec : "+resLong+"\n");
 
             data.Append("\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getRqsRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getRqsRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("            Requests read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getImplicitRqsRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getImplicitRqsRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("   Implicit requests read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getRpsRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getRpsRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("           Responses read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getElseRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getElseRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
            data.Append("\n");
             data.Append("       Data messages read/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getEmptyRcvd()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getEmptyRcvd()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("      Empty messages read/sec : "+resLong+"\n");
 
@@ -1141,55 +1132,47 @@ PRO_lMsgsRcvd = 0;
         /******************   Write rate counters         ******/
         /******************************************************/
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.OMgetLogicalWrites()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.OMgetLogicalWrites()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("          Buffers written/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getMsgsSent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getMsgsSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("         Messages written/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.OMgetBytesSent()/elapsedSeconds;
-        res    = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.OMgetBytesSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("            Bytes written/sec : "+resLong+"\n");
 
             data.Append("\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getRqsSent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getRqsSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("         Requests written/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getImplicitRqsSent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getImplicitRqsSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("Implicit requests written/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getRpsSent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getRpsSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("        Responses written/sec : "+resLong+"\n");
 
             data.Append("\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getElseSent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getElseSent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
            data.Append("    Data messages written/sec : "+resLong+"\n");
 
-        oDbl   = (double)oOmneChannel.PRO_oMeters.getEmptySent()/elapsedSeconds;
-        res     = (double) oDbl;
-        resStr  = OMMisc.OMfmtDbl(res,2);
+        oDbl   = oOmneChannel.PRO_oMeters.getEmptySent()/elapsedSeconds;
+        resStr  = OMMisc.OMfmtDbl(oDbl,2);
         resLong = OMMisc.OMrightAdjust(resStr,maxFields);
             data.Append("   Empty messages written/sec : "+resLong+"\n");
 

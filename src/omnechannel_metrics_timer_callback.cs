@@ -48,7 +48,7 @@ namespace com.prideren.omne.omnechannel
 				oNow = DateTime.Now;
 				PRO_bFirstTime = false;
 				dSecsSinceLastMeasurement = 
-				    ((OM.OMMeters) oChannel.PRO_oMeters).OMelapsedSinceCreation ();
+				    oChannel.PRO_oMeters.OMelapsedSinceCreation ();
 				// The first tick calls DateTime.Now twice, so PRO_oLastTick can differ slightly
 				// from oNow.
 				PRO_oLastTick = DateTime.Now;
