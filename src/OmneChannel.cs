@@ -1032,10 +1032,10 @@ PRO_lMsgsRcvd = 0;
                 OmneChannel              oOmneChannel;
                 System.String            rType;
                 System.String            sChannel;
-                string                   resStr;
+                string                   sRate;
                 // Every rate is right-adjusted to 12 characters so the columns line up.
-                int                      maxFields     = 12;  
-                System.String            resLong;
+                int                      iWidth     = 12;  
+                System.String            sColumn;
 
                 sChannel      = OMPage.getParam( oReadNM, OMMetaDef.MNM_OMNECHANNEL_NAME);              
 
@@ -1058,7 +1058,7 @@ PRO_lMsgsRcvd = 0;
                 oMeters       = oOmneChannel.getMeters();
                 OMNM oMNM     = new OMNM();
                 StringBuilder data = new StringBuilder();
-                double oDbl;
+                double dRate;
                 double elapsedSeconds;
 
                 // All rates share one denominator: the seconds since the last meter reset.
@@ -1073,8 +1073,8 @@ PRO_lMsgsRcvd = 0;
 
         System.DateTime oSetTime = oMeters.OMgetResetTime();
         string sTime  = OMMisc.OMgetFmtTime(oSetTime,1);
-        string sTime2 = OMMisc.OMgetFmtTime(oSetTime,3);
-        data.Append("             Rates start time : " + sTime2 
+        string sDate = OMMisc.OMgetFmtTime(oSetTime,3);
+        data.Append("             Rates start time : " + sDate 
                         + " " + sTime + " (" + 
                         OMMisc.OMfmtDbl(elapsedSeconds,2) +
                         " seconds ago)\n\n");
@@ -1083,48 +1083,48 @@ PRO_lMsgsRcvd = 0;
         /******************   Read rate counters          ******/
         /******************************************************/
 
-        oDbl   = oOmneChannel.PRO_oMeters.OMgetLogicalReads()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("             Buffers read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.OMgetLogicalReads()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("             Buffers read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getMsgsRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("            Messages read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getMsgsRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("            Messages read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.OMgetBytesRecv()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("               Bytes read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.OMgetBytesRecv()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("               Bytes read/sec : "+sColumn+"\n");
 
             data.Append("\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getRqsRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("            Requests read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getRqsRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("            Requests read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getImplicitRqsRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("   Implicit requests read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getImplicitRqsRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("   Implicit requests read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getRpsRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("           Responses read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getRpsRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("           Responses read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getElseRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
+        dRate   = oOmneChannel.PRO_oMeters.getElseRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
            data.Append("\n");
-            data.Append("       Data messages read/sec : "+resLong+"\n");
+            data.Append("       Data messages read/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getEmptyRcvd()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("      Empty messages read/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getEmptyRcvd()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("      Empty messages read/sec : "+sColumn+"\n");
 
             data.Append("\n");
 
@@ -1132,49 +1132,49 @@ PRO_lMsgsRcvd = 0;
         /******************   Write rate counters         ******/
         /******************************************************/
 
-        oDbl   = oOmneChannel.PRO_oMeters.OMgetLogicalWrites()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("          Buffers written/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.OMgetLogicalWrites()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("          Buffers written/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getMsgsSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("         Messages written/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getMsgsSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("         Messages written/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.OMgetBytesSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("            Bytes written/sec : "+resLong+"\n");
-
-            data.Append("\n");
-
-        oDbl   = oOmneChannel.PRO_oMeters.getRqsSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("         Requests written/sec : "+resLong+"\n");
-
-        oDbl   = oOmneChannel.PRO_oMeters.getImplicitRqsSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("Implicit requests written/sec : "+resLong+"\n");
-
-        oDbl   = oOmneChannel.PRO_oMeters.getRpsSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("        Responses written/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.OMgetBytesSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("            Bytes written/sec : "+sColumn+"\n");
 
             data.Append("\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getElseSent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-           data.Append("    Data messages written/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getRqsSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("         Requests written/sec : "+sColumn+"\n");
 
-        oDbl   = oOmneChannel.PRO_oMeters.getEmptySent()/elapsedSeconds;
-        resStr  = OMMisc.OMfmtDbl(oDbl,2);
-        resLong = OMMisc.OMrightAdjust(resStr,maxFields);
-            data.Append("   Empty messages written/sec : "+resLong+"\n");
+        dRate   = oOmneChannel.PRO_oMeters.getImplicitRqsSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("Implicit requests written/sec : "+sColumn+"\n");
+
+        dRate   = oOmneChannel.PRO_oMeters.getRpsSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("        Responses written/sec : "+sColumn+"\n");
+
+            data.Append("\n");
+
+        dRate   = oOmneChannel.PRO_oMeters.getElseSent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+           data.Append("    Data messages written/sec : "+sColumn+"\n");
+
+        dRate   = oOmneChannel.PRO_oMeters.getEmptySent()/elapsedSeconds;
+        sRate  = OMMisc.OMfmtDbl(dRate,2);
+        sColumn = OMMisc.OMrightAdjust(sRate,iWidth);
+            data.Append("   Empty messages written/sec : "+sColumn+"\n");
 
                 oMNM.OMaddData(20008, data.ToString());
                 oWriteMsg.OMappendMsg(oMNM.OMwriteMsg());
