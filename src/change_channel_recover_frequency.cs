@@ -33,7 +33,7 @@ namespace com.prideren.omne.omnechannel
 			OmneChannel oChannel;
 			
 			string sChannel = OM.OMPage.getParam(oReadNM, OMMETA.MNM_OMNECHANNEL_NAME);
-			string sHeartbeatFreq = OM.OMPage.getParam(oReadNM, OMMETA.MNM_TM_EXEC_FREQUENCY);
+			string sRecoverFreq = OM.OMPage.getParam(oReadNM, OMMETA.MNM_TM_EXEC_FREQUENCY);
 			
 			// A missing channel raises error 7 and a non-channel object raises error 6.
 			oChObj = oVerse.OMfetchObject(sChannel + ":OmneChannel");
@@ -46,13 +46,13 @@ namespace com.prideren.omne.omnechannel
 				throw OM.OMErrors.OMcreate(6, this, "change_channel_recover_frequency");
 			}
 			
-			double dHeartbeatFreq;
-			long lHeartbeatFreq;
+			double dRecoverFreq;
+			long lRecoverFreq;
 			try {
-				dHeartbeatFreq = System.Convert.ToDouble(sHeartbeatFreq);
+				dRecoverFreq = System.Convert.ToDouble(sRecoverFreq);
 				// Seconds are converted to milliseconds with truncation. For example, "2.25" gives
 				// 2250. A non-numeric value raises error 6.
-				lHeartbeatFreq = (long)(dHeartbeatFreq * 1000);
+				lRecoverFreq = (long)(dRecoverFreq * 1000);
 			}
 			catch (FormatException e) {
 				throw OM.OMErrors.OMcreate(6, this, "change_channel_recover_frequency");
@@ -61,7 +61,7 @@ namespace com.prideren.omne.omnechannel
 				throw OM.OMErrors.OMcreate(6, this, "change_channel_recover_frequency");
 			}
 			
-			oChannel.setRecoverFreq (lHeartbeatFreq);
+			oChannel.setRecoverFreq (lRecoverFreq);
 		}
 	}
 }
