@@ -1472,7 +1472,7 @@ PRO_lMsgsRcvd = 0;
 
         /* ---------------------------------------------------------------------- */
 
-        public override void OMcall(string sDeviceName, System.Object oContext)
+        public override void OMcall(string sTimerName, System.Object oContext)
         {
 
 
@@ -1541,7 +1541,7 @@ PRO_lMsgsRcvd = 0;
             }
             catch (Exception E)
             {
-                OMMisc.OMlog(this + "(" + sDeviceName + ") Exception : " + E);
+                OMMisc.OMlog(this + "(" + sTimerName + ") Exception : " + E);
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace com.prideren.omne.omnechannel
 			PRO_bFirstTime = true;
 		}
 
-		public override void OMcall (string sDeviceName, object oContext)
+		public override void OMcall (string sTimerName, object oContext)
 		
 		{
 			OmneChannel oChannel = (OmneChannel) oContext;

@@ -16,13 +16,13 @@ namespace com.prideren.omne.omnechannel
 		/// <summary>
 		/// Called when user specified timer expires.
 		/// </summary>
-		/// <param name="sDeviceName"> device name of the expired timer.
+		/// <param name="sTimerName"> name of the expired timer.
 		/// </param>
 		/// <param name="oContext"> context object.  Always as OmneChannel.
 		/// </param>
 		/// If the channel lock cannot be taken, the expiration is ignored.
 		/// If the timer is no longer registered, it is extinguished.
-		public override void OMcall (string sDeviceName, object oContext)
+		public override void OMcall (string sTimerName, object oContext)
 		
 		{
 			OmneChannel oChannel = (OmneChannel) oContext;
@@ -33,20 +33,20 @@ namespace com.prideren.omne.omnechannel
 			try {
 				// The timer entry is read under the lock, so a timer removed before it was taken
 				// is extinguished rather than run.
-				TimerPair oPair = (TimerPair) oChannel.PRO_oTimerMap[sDeviceName];
+				TimerPair oPair = (TimerPair) oChannel.PRO_oTimerMap[sTimerName];
 				// A timer that fired but is no longer in the map is extinguished, so it does not
 				// fire again.
 				if (oPair == null) {
 					// this timer has expired, but it is no longer
 					// registered with the channel.
-					oChannel.extinguishTimer (sDeviceName);
+					oChannel.extinguishTimer (sTimerName);
 					return;
 				}
 				OM.OMTimerCallback oCb = oPair.PRO_oCallback;
 				object oUserContext = oPair.PRO_oContext;
 				// Any exception from the user callback is swallowed, so a failing user timer never
 				// reaches the timer dispatcher.
-				oCb.OMcall (sDeviceName, oUserContext);
+				oCb.OMcall (sTimerName, oUserContext);
 			}
 			catch (Exception e) {
 				// quietly ignore
