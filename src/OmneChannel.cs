@@ -1379,7 +1379,7 @@ PRO_lMsgsRcvd = 0;
 
             /* ------------------------------------------------------------------- */
 
-            bool bDone = PRI_oNM.OMfirst();     while (bDone)
+            bool bFound = PRI_oNM.OMfirst();     while (bFound)
             {
                 oChannel.PRO_oMeters.incMsgsRcvd();
 
@@ -1449,7 +1449,7 @@ PRO_lMsgsRcvd = 0;
 
                 // The loop ends when OMnext reports no further message in the buffer. OMfirst
                 // returning false means the handler is never called.
-                bDone = PRI_oNM.OMnext();
+                bFound = PRI_oNM.OMnext();
             }
         }
     }
