@@ -13,9 +13,10 @@ namespace com.prideren.omne.omnechannel
 	public interface HeartbeatListener {
 
 		/// <summary>
-		/// lLastMsgRcvd is passed with the channel and the listener's context object.
+		/// lQuietTime, the milliseconds since the last message was received, is passed
+		/// with the channel and the listener's context object.
 		/// </summary>
-		void quietChannel (long lLastMsgRcvd, OmneChannel oChannel, object oContext);
+		void quietChannel (long lQuietTime, OmneChannel oChannel, object oContext);
 
 	}
 }

@@ -121,7 +121,7 @@ class Rig : OMNMCallback, OMOpenCloseCallback, HeartbeatListener, OMTimerCallbac
         oSeen.Add("user " + sName + " " + oContext);
     }
 
-    public void quietChannel(long lLastMsgRcvd, OmneChannel oChannel, object oContext)
+    public void quietChannel(long lQuietTime, OmneChannel oChannel, object oContext)
     {
         oSeen.Add("quiet " + (oChannel == this.oChannel) + " " + oContext);
     }

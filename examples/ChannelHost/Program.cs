@@ -136,9 +136,9 @@ namespace ChannelHost
             Console.WriteLine(sDevice + " starts closing");
         }
 
-        public void quietChannel(long lLastMsgRcvd, OmneChannel oChannel, object oContext)
+        public void quietChannel(long lQuietTime, OmneChannel oChannel, object oContext)
         {
-            Console.WriteLine("channel quiet for " + lLastMsgRcvd + " ms");
+            Console.WriteLine("channel quiet for " + lQuietTime + " ms");
         }
     }
 }
